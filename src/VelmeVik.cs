@@ -1,4 +1,3 @@
-using VelmeVik.EventArguments;
 using VelmeVik.Utils;
 using System;
 using System.Collections.Generic;
@@ -92,12 +91,12 @@ namespace VelmeVik
                 #region Verify signature
                 try
                 {
-                    // The signer library is created by CLSID at run time, so it must be registered
-                    // on the machine.
+                    // With the registered signer library, new on its coclass creates it by CLSID at
+                    // run time, so it must be registered on the machine.
                     AdvICASigner2Lib.SignedPdf signedPdf =
-                    (AdvICASigner2Lib.SignedPdf)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("FEBED948-C44A-4D95-9F61-61EA18943679")));
+                    new AdvICASigner2Lib.SignedPdf();
                     AdvICASigner2Lib.Options options =
-                        (AdvICASigner2Lib.Options)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("FD9CBC99-7372-4ECE-BEC4-997670FCC4C4")));
+                        new AdvICASigner2Lib.Options();
 
                     // The options object only has properties set here and is not passed to
                     // signedPdf in this method.
@@ -204,8 +203,7 @@ namespace VelmeVik
             if (decryptedLicenseData == null)
                 throw new ArgumentNullException(nameof(decryptedLicenseData));
 
-            AdvICASigner2Lib.LicenseFile lic = (AdvICASigner2Lib.LicenseFile)Activator.CreateInstance(
-                Type.GetTypeFromCLSID(new Guid("599E9E7A-67A8-406D-BC5C-E9D2B315190A")));
+            AdvICASigner2Lib.LicenseFile lic = new AdvICASigner2Lib.LicenseFile();
             switch (licenseEnvironment)
             {
                 case LicenseEnvironment.development:
@@ -377,9 +375,9 @@ namespace VelmeVik
             signatures = new List<PadesSignature>();
 
             AdvICASigner2Lib.SignedPdf signedPdf =
-                (AdvICASigner2Lib.SignedPdf)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("FEBED948-C44A-4D95-9F61-61EA18943679")));
+                new AdvICASigner2Lib.SignedPdf();
             AdvICASigner2Lib.Options options =
-                (AdvICASigner2Lib.Options)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("FD9CBC99-7372-4ECE-BEC4-997670FCC4C4")));
+                new AdvICASigner2Lib.Options();
 
             options.CryptFlags = AdvICASigner2Lib.asgCryptFlags.asgCryptDefault;
             if (Txt.Language == Lang.Czech)

@@ -24,7 +24,9 @@ namespace VelmeVik.Tests
     internal static class TestPdf
     {
         private static readonly AsymmetricCipherKeyPair Key = NewKey();
-        private static readonly X509Certificate Root = Issue("CN=VelmeVik Test Root", "CN=VelmeVik Test Root", true);
+        // A name of its own each run, so that a root left in the store by an aborted run is not taken for it.
+        private static readonly string RootName = "CN=VelmeVik Test Root " + DateTime.Now.Ticks;
+        private static readonly X509Certificate Root = Issue(RootName, RootName, true);
 
         public static X509Certificate2 TrustedRoot => new X509Certificate2(Root.GetEncoded());
 

@@ -54,7 +54,7 @@ namespace AdvICASigner2Lib
                 int end = text.IndexOf("endobj", m.Index, StringComparison.Ordinal);
                 string dictionary = text.Substring(start, (end < 0 ? text.Length : end) - start);
                 string subFilter = Regex.Match(dictionary, @"/SubFilter\s*/([\w.]+)").Groups[1].Value;
-                _signers.Add(new PdfSigner(signedBytes, Hex.Decode(contents), subFilter, ltv));
+                _signers.Add(new PdfSigner(signedBytes, contents, subFilter, ltv));
             }
             if (_signers.Count == 0)
             {
@@ -76,7 +76,7 @@ namespace AdvICASigner2Lib
         public asgSignatureStatuses SignatureStatus { get; }
         public string SignatureErrorStatusStr { get; } = "";
 
-        internal PdfSigner(byte[] signedBytes, byte[] cmsBytes, string subFilter, bool ltv)
+        internal PdfSigner(byte[] signedBytes, string contents, string subFilter, bool ltv)
         {
             // A document timestamp and an adbe.pkcs7.sha1 signature carry their content inside the CMS.
             bool docTimeStamp = subFilter == "ETSI.RFC3161";
@@ -86,6 +86,7 @@ namespace AdvICASigner2Lib
             X509Certificate cert;
             try
             {
+                byte[] cmsBytes = Hex.Decode(contents);
                 cms = encapsulated ? new CmsSignedData(cmsBytes) : new CmsSignedData(new CmsProcessableByteArray(signedBytes), cmsBytes);
                 signerInfo = cms.GetSignerInfos().GetSigners().First();
                 cert = cms.GetCertificates().EnumerateMatches(signerInfo.SignerID).First();

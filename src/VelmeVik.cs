@@ -41,7 +41,7 @@ namespace VelmeVik
         /// </summary>
         public void SetLanguage(Lang language)
         {
-            if (Enum.IsDefined(typeof(Lang), (int)language))
+            if (Enum.IsDefined(typeof(Lang), language))
             {
                 Txt.Language = language;
             }
@@ -183,7 +183,7 @@ namespace VelmeVik
                 ParentWndWrapper pww = new ParentWndWrapper(hwnd);
                 // ShowDialog blocks until the viewer closes; the form is disposed in finally even
                 // if showing throws.
-                dialogResult = (DialogResult)v.ShowDialog(pww);
+                dialogResult = v.ShowDialog(pww);
             }
             finally
             {
@@ -291,7 +291,7 @@ namespace VelmeVik
             {
                 // An error is rethrown only when the wait dialog did not end with OK; otherwise
                 // the captured outputs are used as they stand.
-                if (wf.ShowDialog(pww) != System.Windows.Forms.DialogResult.OK && wf.Error != null)
+                if (wf.ShowDialog(pww) != DialogResult.OK && wf.Error != null)
                 {
                     throw wf.Error;
                 }
@@ -321,7 +321,7 @@ namespace VelmeVik
                         break;
                 }
 
-                dialogResult = (DialogResult)v.ShowDialog(pww);
+                dialogResult = v.ShowDialog(pww);
 
                 if (dialogResult == DialogResult.No)
                     return dialogResult;
@@ -350,14 +350,14 @@ namespace VelmeVik
             {
                 using(Dialogs.DalnevioValidPadesSignature dlg = new Dialogs.DalnevioValidPadesSignature(signatures, employeeListUrl))
                 {
-                    dialogResult = (DialogResult)dlg.ShowDialog(pww);
+                    dialogResult = dlg.ShowDialog(pww);
                 }
             }
             else
             {
                 using (global::VelmeVik.Dialogs.EmployeeContractNotSigned dlg = new Dialogs.EmployeeContractNotSigned(employeeListUrl))
                 {
-                    dialogResult = (DialogResult)dlg.ShowDialog(pww);
+                    dialogResult = dlg.ShowDialog(pww);
                 }
             }
             return dialogResult;

@@ -340,7 +340,7 @@ namespace VelmeVik
             // verified as Valid.
             var orgFound = signatures.Any(x =>
             {
-                string o = global::VelmeVik.Utils.CertSubjectUtils.GetItemFromSubject(x.SignerSubjectStr, "O");
+                string o = CertSubjectUtils.GetItemFromSubject(x.SignerSubjectStr, "O");
                 return !string.IsNullOrWhiteSpace(o) && organizationsArr.Contains(o);
             });
 
@@ -355,7 +355,7 @@ namespace VelmeVik
             }
             else
             {
-                using (global::VelmeVik.Dialogs.EmployeeContractNotSigned dlg = new Dialogs.EmployeeContractNotSigned(employeeListUrl))
+                using (Dialogs.EmployeeContractNotSigned dlg = new Dialogs.EmployeeContractNotSigned(employeeListUrl))
                 {
                     dialogResult = dlg.ShowDialog(pww);
                 }

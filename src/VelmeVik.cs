@@ -81,7 +81,7 @@ namespace VelmeVik
             // itself.
             Application.EnableVisualStyles();
             bool verifySignature = verifySignatures;
-            DialogResult? dialogResult;
+            DialogResult dialogResult;
 
             List<PadesSignature> signatures = new List<PadesSignature>();
             PadesSignature.VerifyResult fileStatus = PadesSignature.VerifyResult.UnknownStatus;
@@ -189,9 +189,7 @@ namespace VelmeVik
             {
                 v?.Dispose();
             }
-            // dialogResult is always assigned when execution reaches here, because an exception
-            // from ShowDialog leaves the method.
-            return dialogResult.GetValueOrDefault();
+            return dialogResult;
         }
 
         /// <summary>
